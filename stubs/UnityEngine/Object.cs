@@ -22,7 +22,6 @@ namespace UnityEngine
         {
             var copy = ((GameObject)(Object)original).Copy(null);
             copy.name += "(Clone)";
-            copy.prefab = false;
             copy.activeSelf = true;
             Engine.Activate(copy);
             return (T)(Object)copy;
@@ -92,7 +91,7 @@ namespace UnityEngine
         /// <summary>Copies this object, its components and children under parent.</summary>
         internal GameObject Copy(Transform parent)
         {
-            var copy = new GameObject { name = name, tag = tag, activeSelf = activeSelf, prefab = prefab };
+            var copy = new GameObject { name = name, tag = tag, activeSelf = activeSelf };
             foreach (var component in components)
                 copy.Attach(component.Clone());
             copy.transform = (Transform)copy.components[0];
