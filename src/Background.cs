@@ -69,11 +69,14 @@ public class Background : MonoBehaviour
 			// second.
 			obj.transform.position += new Vector3(0.2f * Time.deltaTime, 0.2f * Time.deltaTime, 0);
 			obj.transform.Rotate (new Vector3(0, 0, Time.deltaTime * 5f));
-			// Past x = 10, which is -20 + 5 × 6, a shape jumps back 30 units in x and 12 in y. One
-			// column width and two row heights keep the staggered grid aligned, so the drift loops
-			// without gaps.
+			// Past x = 10, which is -20 + 5 × 6, a shape jumps back 30 units in x and 12 in y. Five
+			// column widths and two row heights keep the staggered grid aligned, so the drift loops
+			// without gaps. Past y = 20, the top of the ten rows, it jumps back 60 units in y, so
+			// the field stays on screen.
 			if (obj.transform.position.x > x0 + 5f * gap)
 				obj.transform.position -= new Vector3(5f * gap, 2f * gap, 0);
+			if (obj.transform.position.y > y0 + 10f * gap)
+				obj.transform.position -= new Vector3(0, 10f * gap, 0);
 		}
 	}
 }

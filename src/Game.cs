@@ -296,9 +296,9 @@ public class Game : MonoBehaviour
         // stays unambiguous.
         if (level.numShapes > 1)
         {
-            randomBucket = GetRandomBucket();
             while (true)
             {
+                randomBucket = GetRandomBucket();
                 var random = randomBucket[UnityEngine.Random.Range(0, randomBucket.Count)];
                 if (!CurrentShapes.Contains(random))
                 {
@@ -1195,7 +1195,7 @@ public class Game : MonoBehaviour
             Shape.GetComponent<Rigidbody2D>().MoveRotation(Shape.GetComponent<Rigidbody2D>().rotation-0.1f * level.rotations[0]);
         }
 
-        if (Shape2 != null)
+        if (Shape2 != null && level.rotations.Count > 1)
         {
             Shape2.GetComponent<Rigidbody2D>().MoveRotation(Shape2.GetComponent<Rigidbody2D>().rotation-0.1f * level.rotations[1]);
         }

@@ -236,6 +236,9 @@ public class JobTests
         World.Run("wait 15");
         Assert.Equal(start.x + 3.2f - 30, last.transform.position.x, 1);
         Assert.Equal("16.7 ms (60 fps)", GUI.LastLabel);
+        // Minutes later the field still fills the camera's view.
+        World.Run("wait 600");
+        Assert.True(shapes.Count(s => Math.Abs(s.transform.position.x) < 10 && Math.Abs(s.transform.position.y) < 6) >= 4);
     }
 
     [Fact]
