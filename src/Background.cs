@@ -49,8 +49,8 @@ public class Background : MonoBehaviour
 			{
 				var obj = new GameObject("BGShape", typeof(SpriteRenderer));
 				obj.transform.SetParent(_background.transform);
-				var yoffset = (j % 2) * 0.5f * gap;
-				obj.transform.position = new Vector3(x0 + i * gap + yoffset, y0 + j * gap, 0);
+				var xoffset = (j % 2) * 0.5f * gap;
+				obj.transform.position = new Vector3(x0 + i * gap + xoffset, y0 + j * gap, 0);
 				// The shapes list must be non-empty, because Random.Range with a count of 0 yields
 				// index 0, which is out of range.
 				obj.GetComponent<SpriteRenderer>().sprite = this._shapes[UnityEngine.Random.Range(0, this._shapes.Count)];
