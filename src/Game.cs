@@ -1048,7 +1048,7 @@ public class Game : MonoBehaviour
 
         if (count > 0 && !gameOver)
         {
-            GameObject g = (GameObject)Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
+            GameObject g = Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
             Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             pos.z = 0;
             // Drops fall from 5 units above the shape's centre, at the touch's x.
@@ -1137,7 +1137,7 @@ public class Game : MonoBehaviour
             spawnTimer -= Time.deltaTime;
             if (spawnTimer <= 0)
             {
-                GameObject g = (GameObject)Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
+                GameObject g = Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
                 Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                 pos.z = 0;
                 pos.y = Shape.transform.position.y + 5;
