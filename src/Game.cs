@@ -426,14 +426,14 @@ public class Game : MonoBehaviour
 
                 // The handlers are declared first so each lambda can unsubscribe both. Whichever
                 // event fires first starts the game exactly once.
-                Action<CBLocation> del = null;
-                Action<CBLocation, CBImpressionError> delFail = null;
+                Action<CBLocation> onDismiss = null;
+                Action<CBLocation, CBImpressionError> onFailToLoad = null;
 
-                del = (CBLocation a) => 
+                onDismiss = (CBLocation location) => 
                     {
                         Debug.Log("Did dismiss ad -> start game");
-                        Chartboost.didDismissInterstitial -= del;
-                        Chartboost.didFailToLoadInterstitial -= delFail;
+                        Chartboost.didDismissInterstitial -= onDismiss;
+                        Chartboost.didFailToLoadInterstitial -= onFailToLoad;
 
                         LeanTween.delayedCall(0.5f, (obj)=>
                             {
@@ -441,16 +441,16 @@ public class Game : MonoBehaviour
                             });
                     };
 
-                delFail = (CBLocation a, CBImpressionError b) => 
+                onFailToLoad = (CBLocation location, CBImpressionError error) => 
                     {
                         Debug.Log("Did fail to load ad -> start game");
-                        Chartboost.didDismissInterstitial -= del;
-                        Chartboost.didFailToLoadInterstitial -= delFail;
+                        Chartboost.didDismissInterstitial -= onDismiss;
+                        Chartboost.didFailToLoadInterstitial -= onFailToLoad;
                         StartGame();
                     };
 
-                Chartboost.didDismissInterstitial += del;
-                Chartboost.didFailToLoadInterstitial += delFail;
+                Chartboost.didDismissInterstitial += onDismiss;
+                Chartboost.didFailToLoadInterstitial += onFailToLoad;
 
                 Chartboost.showInterstitial(CBLocation.GameScreen);
                 // Preloads the next interstitial for the following request.
@@ -848,9 +848,9 @@ public class Game : MonoBehaviour
             }
             else if (isTimeTrial)
             {
-                // Each droplet left is turned into one score point, one tick at a time. c is taken
-                // before the ticks start lowering count.
-                int c = Mathf.CeilToInt(count);
+                // Each droplet left is turned into one score point, one tick at a time.
+                // dropsLeft is taken before the ticks start lowering count.
+                int dropsLeft = Mathf.CeilToInt(count);
                 LeanTween.delayedCall(0.005f, () =>
                     {
                         timeTrialScore++;
@@ -863,13 +863,13 @@ public class Game : MonoBehaviour
                         LeanAudio.play(AddScoreFX, Vector3.zero, Settings.Instance.SFXVolume * 0.3f);
 
 
-                        float part2 = count / level.numDroplets;
+                        float part = count / level.numDroplets;
                         
                         Counter.text = "" + count;
                        
-                        CounterCircle.fillAmount = part2;        
+                        CounterCircle.fillAmount = part;        
                         
-                    }).setRepeat(c);
+                    }).setRepeat(dropsLeft);
 
                 // Flooring first makes each one-second refill tick land on a whole number for
                 // TimeText.
@@ -881,7 +881,7 @@ public class Game : MonoBehaviour
 
                 refill = Mathf.CeilToInt(Mathf.Min(refill, 30 - time));
 
-                LeanTween.delayedCall(c * 0.03f, () =>
+                LeanTween.delayedCall(dropsLeft * 0.03f, () =>
                     {
                         LeanTween.delayedCall(0.02f, () =>
                             {
@@ -893,17 +893,17 @@ public class Game : MonoBehaviour
 
                                 TimeText.text = "" + time;
 
-                                Color32 g = new Color32(46, 204, 133, 255);
-                                Color32 y = new Color32(241, 196, 15, 255);
+                                Color32 green = new Color32(46, 204, 133, 255);
+                                Color32 yellow = new Color32(241, 196, 15, 255);
                                 Color32 red = new Color32(231, 76, 60, 255);
 
                                 if (TimeCircle.fillAmount >= 0.5)
                                 {
-                                    TimeCircle.color = Color32.Lerp(y, g, (TimeCircle.fillAmount - 0.5f)/0.5f);
+                                    TimeCircle.color = Color32.Lerp(yellow, green, (TimeCircle.fillAmount - 0.5f)/0.5f);
                                 }
                                 else
                                 {
-                                    TimeCircle.color = Color32.Lerp(red, y, TimeCircle.fillAmount/0.5f);
+                                    TimeCircle.color = Color32.Lerp(red, yellow, TimeCircle.fillAmount/0.5f);
                                 }
                             }).setRepeat(refill);
                     });
@@ -932,7 +932,7 @@ public class Game : MonoBehaviour
 
                 // Waits for both animations before the next round. Example: 40 drops left and a
                 // refill of 8 gives 1.6 + 1.6 = 3.2 s.
-                LeanTween.delayedCall(c * 0.04f + refill * 0.2f, () =>
+                LeanTween.delayedCall(dropsLeft * 0.04f + refill * 0.2f, () =>
                     {
                         SetupLevel();
                     });
@@ -1048,12 +1048,12 @@ public class Game : MonoBehaviour
 
         if (count > 0 && !gameOver)
         {
-            GameObject g = Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
+            GameObject drop = Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
             Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             pos.z = 0;
             // Drops fall from 5 units above the shape's centre, at the touch's x.
             pos.y = Shape.transform.position.y + 5;
-            g.transform.position = pos;
+            drop.transform.position = pos;
 
             count--;
             if (isStory)
@@ -1137,11 +1137,11 @@ public class Game : MonoBehaviour
             spawnTimer -= Time.deltaTime;
             if (spawnTimer <= 0)
             {
-                GameObject g = Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
+                GameObject drop = Instantiate(Drops[_dropIndices[UnityEngine.Random.Range(0, _dropIndices.Count)]]);
                 Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                 pos.z = 0;
                 pos.y = Shape.transform.position.y + 5;
-                g.transform.position = pos;
+                drop.transform.position = pos;
 
                 count--;
                 if (isStory)
