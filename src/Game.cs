@@ -176,13 +176,13 @@ public class Game : MonoBehaviour
             // Time trial difficulty steps by three levels per round. Index 1 plays level 3 and
             // index 21 plays level 63. From index 22 on, a random level from 55 to 64 is used,
             // since the int Range upper bound is exclusive.
-            if (LevelIndex*3 > 64)
+            if (LevelIndex*3 > LevelManager.Instance.NumberOfLevels)
             {
                 level = LevelManager.Instance.GetLevel(UnityEngine.Random.Range(55, 65));
             }
             else
             {
-                level = LevelManager.Instance.GetLevel(Mathf.Min(64, LevelIndex*3));
+                level = LevelManager.Instance.GetLevel(Mathf.Min(LevelManager.Instance.NumberOfLevels, LevelIndex*3));
             }
 
             // Time trial always plays with 30 s and 100 droplets, whatever the chosen level
